@@ -82,6 +82,6 @@ namespace AppStart {
         /// <summary>
         /// 升级服务器地址
         /// </summary>
-        public static string upPath = "http://update.example/sky/";
+        public static string upPath = Properties.Settings.Default.UpPath;
     }
 }

@@ -12,5 +12,14 @@ namespace AppStart.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://update.example/sky/")]
+        public string UpPath {
+            get {
+                return ((string)(this["UpPath"]));
+            }
+        }
     }
 }
