@@ -126,7 +126,7 @@ namespace AppStart {
                 string locPath = DocLocal.DocumentElement["MSI"].InnerText;
                 string serPath = DocServer.DocumentElement["MSI"].InnerText;
                 if (serPath != "" && locNum.CompareTo(serNum) == -1) {
-                    string dPath = Environment.GetFolderPath(Environment.SpecialFolder.Templates) + "\\";
+                    string dPath = Environment.GetFolderPath(Environment.SpecialFolder.Templates) + Path.DirectorySeparatorChar;
                     string dPathFile = dPath + "sky_setup" + DateTime.Today.ToString("yyyyMMdd") + ".msi";
                     this.Invoke((MethodInvoker)delegate { labTitle.Text = "正在下载安装程序..."; labTitle.Refresh(); });
                     if (DownFile(serPath, dPathFile)) {
@@ -135,7 +135,7 @@ namespace AppStart {
                         } else {
                             _ = new Process { StartInfo = { FileName = dPath, Arguments = "/select," + dPathFile } }.Start();
                         }
-                        DocServer.Save(Application.StartupPath + "\\update.xml");
+                        DocServer.Save(Path.Combine(Application.StartupPath, "update.xml"));
                     }
                     this.Invoke((MethodInvoker)delegate { this.Close(); });
                     return;
@@ -148,7 +148,7 @@ namespace AppStart {
                     DateTime fDate = Convert.ToDateTime(item.Attributes["date"].Value);
                     XmlNode tempNode = eleLocal.SelectSingleNode("item[@name='" + fName + "']");
                     if (tempNode == null || Convert.ToDateTime(tempNode.Attributes["date"].Value) < fDate) {
-                        string loc = Application.StartupPath + "\\" + fName;
+                        string loc = Path.Combine(Application.StartupPath, fName);
                         string upPath = Program.upPath + fName;
 
                         this.Invoke((MethodInvoker)delegate () { labTitle.Text = "正在更新文件" + fName; labTitle.Refresh(); });
@@ -160,7 +160,7 @@ namespace AppStart {
                 }
                 Alert("系统升级成功！");
                 Program.RunApp();
-                DocServer.Save(Application.StartupPath + "\\update.xml");
+                DocServer.Save(Path.Combine(Application.StartupPath, "update.xml"));
                 this.Invoke((MethodInvoker)delegate () { this.Close(); });
             } catch (Exception) {
                 Application.Exit();

@@ -18,7 +18,7 @@ namespace AppStart {
                 Application.SetCompatibleTextRenderingDefault(false);
                 try {
                     XmlDocument localDoc = new XmlDocument();
-                    string localXmlPath = Application.StartupPath + "\\update.xml";
+                    string localXmlPath = Path.Combine(Application.StartupPath, "update.xml");
                     if (!File.Exists(localXmlPath)) {
                         localDoc.LoadXml(GetXml());
                     } else {
@@ -75,7 +75,7 @@ namespace AppStart {
         }
 
         public static void RunApp() {
-            _ = Process.Start(Application.StartupPath + "\\\\SkyScraper.exe", "runok");
+            _ = Process.Start(Path.Combine(Application.StartupPath, "SkyScraper.exe"), "runok");
             Application.DoEvents();
             Application.ExitThread();
         }
