@@ -159,8 +159,8 @@ namespace AppStart {
                     }
                 }
                 Alert("系统升级成功！");
-                Program.RunApp();
                 DocServer.Save(Path.Combine(Application.StartupPath, "update.xml"));
+                Program.RunApp();
                 this.Invoke((MethodInvoker)delegate () { this.Close(); });
             } catch (Exception) {
                 Application.Exit();
