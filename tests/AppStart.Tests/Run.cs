@@ -38,12 +38,19 @@ namespace AppStart.Tests {
             l.Stop();
             UpPath("http://127.0.0.1:" + Port + "/sky/");
             server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + Port + " --bind 127.0.0.1 --directory " + Path.Combine(Root, "srv")) { UseShellExecute = false, RedirectStandardError = true });
+            server.BeginErrorReadLine();
             Until(() => { try { using (new TcpClient("127.0.0.1", Port)) { return true; } } catch (SocketException) { return false; } }, "升级服务器");
         }
 
         public void UpPath(string url) {
             string config = Path.Combine(Prog, "AppStart.exe.config");
             File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "<value>.*</value>", "<value>" + url + "</value>"));
+        }
+
+        /// <summary>改写服务器上的 update.xml。</summary>
+        public void Server(string from, string to) {
+            string xml = Path.Combine(Sky, "update.xml");
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace(from, to));
         }
 
         public void Start() {
@@ -55,7 +62,7 @@ namespace AppStart.Tests {
         /// <summary>等到名为 name 的窗口出现。</summary>
         public string Window(string name) {
             string id = null;
-            Until(() => (id = Xdotool("search --name '^" + name + "$'").Split('\n')[0]) != "", "窗口 " + name);
+            Until(() => (id = Array.Find(Xdotool("search --name .").Split('\n'), w => w != "" && Xdotool("getwindowname " + w) == name)) != null, "窗口 " + name);
             return id;
         }
 
@@ -73,7 +80,7 @@ namespace AppStart.Tests {
         }
 
         static string Xdotool(string args) {
-            Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true });
+            Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             string s = p.StandardOutput.ReadToEnd().Trim();
             p.WaitForExit();
             return s;
