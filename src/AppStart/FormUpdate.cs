@@ -12,7 +12,7 @@ namespace AppStart {
         private Label labTitle;
         private Button btnCancel;
         private LinkLabel linkLabel1;
-        private Thread mainThread;
+        private Thread updateThread;
         private XmlDocument docLocal;
         private XmlDocument docServer;
 
@@ -182,7 +182,7 @@ namespace AppStart {
 
         #region 下载文件
 
-        private bool DownFile(string url, string LocalPath) {
+        private bool DownFile(string url, string localPath) {
             try {
                 MethodInvoker md = null;
                 long length;
@@ -195,16 +195,16 @@ namespace AppStart {
                 httpReq.Proxy = null;
                 HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse();
                 Stream resSt = httpRes.GetResponseStream();
-                FileStream fs = new FileStream(LocalPath, FileMode.Create, FileAccess.Write);
+                FileStream fs = new FileStream(localPath, FileMode.Create, FileAccess.Write);
                 length = httpRes.ContentLength;
                 this.Invoke((MethodInvoker)delegate () {
                     pBar.Maximum = Convert.ToInt32(length);
                     pBar.Value = 0;
                 });
-                byte[] Buffer = new byte[1048576];
-                int nReadSize = resSt.Read(Buffer, 0, 1048576);
+                byte[] buffer = new byte[1048576];
+                int nReadSize = resSt.Read(buffer, 0, 1048576);
                 while (nReadSize > 0) {
-                    fs.Write(Buffer, 0, nReadSize);
+                    fs.Write(buffer, 0, nReadSize);
                     if (md == null) {
                         md = delegate () {
                             try {
@@ -216,7 +216,7 @@ namespace AppStart {
 
                     this.Invoke(md);
 
-                    nReadSize = resSt.Read(Buffer, 0, 1048576);
+                    nReadSize = resSt.Read(buffer, 0, 1048576);
                     resSt.Flush(); //清理这个缓冲区 
                 }
                 this.Invoke((MethodInvoker)delegate () { pBar.Value = pBar.Maximum; });
@@ -236,11 +236,11 @@ namespace AppStart {
         }
 
         private void FormUpdate_Load(object sender, EventArgs e) {
-            mainThread = new Thread(new ThreadStart(RunUpdate))
+            updateThread = new Thread(new ThreadStart(RunUpdate))
             {
                 IsBackground = true
             };
-            mainThread.Start();
+            updateThread.Start();
         }
 
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {

@@ -12,8 +12,8 @@ namespace AppStart {
         /// </summary>
         [STAThread]
         static void Main() {
-            _ = new Mutex(false, "MimeTec_SkyScraper_Update_EXE", out bool isExistMutex);
-            if (isExistMutex) {
+            _ = new Mutex(false, "MimeTec_SkyScraper_Update_EXE", out bool createdNew);
+            if (createdNew) {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 try {
