@@ -142,7 +142,6 @@ namespace AppStart {
                 }
                 XmlElement eleLocal = DocLocal.DocumentElement["FileList"];
                 XmlElement eleServer = DocServer.DocumentElement["FileList"];
-                _ = eleServer.GetEnumerator();
                 foreach (XmlNode item in eleServer.ChildNodes) {
                     string fName = item.Attributes["name"].Value;
                     DateTime fDate = Convert.ToDateTime(item.Attributes["date"].Value);
@@ -202,7 +201,7 @@ namespace AppStart {
                     pBar.Value = 0;
                 });
                 byte[] buffer = new byte[1048576];
-                int nReadSize = resSt.Read(buffer, 0, 1048576);
+                int nReadSize = resSt.Read(buffer, 0, buffer.Length);
                 while (nReadSize > 0) {
                     fs.Write(buffer, 0, nReadSize);
                     if (md == null) {
@@ -216,7 +215,7 @@ namespace AppStart {
 
                     this.Invoke(md);
 
-                    nReadSize = resSt.Read(buffer, 0, 1048576);
+                    nReadSize = resSt.Read(buffer, 0, buffer.Length);
                     resSt.Flush(); //清理这个缓冲区 
                 }
                 this.Invoke((MethodInvoker)delegate () { pBar.Value = pBar.Maximum; });

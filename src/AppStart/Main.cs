@@ -26,8 +26,7 @@ namespace AppStart {
                     }
 
                     XmlDocument serverDoc = new XmlDocument();
-                    localXmlPath = upPath + "update.xml";
-                    using (XmlReader serverReader = XmlReader.Create(localXmlPath, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore })) {
+                    using (XmlReader serverReader = XmlReader.Create(upPath + "update.xml", new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore })) {
                         serverDoc.Load(serverReader);
                     }
 
