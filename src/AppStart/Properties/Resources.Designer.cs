@@ -1,12 +1,12 @@
 namespace AppStart.Properties {
     /// <summary>
-    ///   ÓÃÓÚËÑË÷±¾µØ»¯×Ö·û´®µÈµÄÇ¿ÀàÐÍ×ÊÔ´¡£
+    ///   用于搜索本地化字符串等的强类型资源。
     /// </summary>
-    // ÓÉÀàËÆÓÚ StronglyTypedResourceBuilder µÄ¹¤¾ß
-    // Í¨¹ý Microsoft.Resources.Tools.StronglyTypedResourceBuilder
-    // ÀàÉú³ÉµÄÒ»¸öÀà¡£
-    // Òª¼ÓÈë»ò×¢ÏúÒ»¸ö³ÉÔ±£¬ÇëÑ¡Ôñ ResX ÎÄ¼þ£¬È»ºóÐÞ¸Ä
-    // VS ÏîÄ¿ÖÐµÄÉú³ÉÆ÷¼ ResGen£¬È»ºóÖØÐÂÉú³ÉÄãµÄ .cs/.vb ÎÄ¼þ
+    // 由类似于 StronglyTypedResourceBuilder 的工具
+    // 通过 Microsoft.Resources.Tools.StronglyTypedResourceBuilder
+    // 类生成的一个类。
+    // 要加入或注销一个成员，请选择 ResX 文件，然后修改
+    // VS 项目中的生成器及 ResGen，然后重新生成你的 .cs/.vb 文件
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
@@ -17,7 +17,7 @@ namespace AppStart.Properties {
         internal Resources() {
         }
         /// <summary>
-        ///   ·µ»Ø´Ë Resources  ËùÊ¹ÓÃµÄ»º´æ ResourceManager ÊµÀý¡£
+        ///   返回此 Resources  所使用的缓存 ResourceManager 实例。
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Resources.ResourceManager ResourceManager {
@@ -30,7 +30,7 @@ namespace AppStart.Properties {
             }
         }
         /// <summary>
-        ///   Ê¹ÓÃ´ËÇ¿ÀàÐÍ×ÊÔ´Àà£¬Îªµ±Ç°Ïß³ÌÉèÖÃ CurrentUICulture ÊôÐÔ¡£
+        ///   使用此强类型资源类，为当前线程设置 CurrentUICulture 属性。
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Globalization.CultureInfo Culture {
